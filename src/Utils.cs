@@ -52,9 +52,9 @@ namespace Pelvevel.Messaging.RecallService
         public static String GeneratePreviewFile(String retrievedFile, ref bool shouldLaunch)
         {
             String previewFile = retrievedFile + "_preview.html";
-            String fileName = retrievedFile.Substring(retrievedFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
-            File.WriteAllText(previewFile, "<html><head><meta charset=\"utf-8\"><title>" + HttpUtility.HtmlEncode(fileName)
-                + "</title></head><body><h1>" + HttpUtility.HtmlEncode(fileName)
+            String fileName = HttpUtility.HtmlEncode(retrievedFile.Substring(retrievedFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1));
+            File.WriteAllText(previewFile, "<html><head><meta charset=\"utf-8\"><title>" + fileName
+                + "</title></head><body><h1>" + fileName
                 + "</h1><pre>" + HttpUtility.HtmlEncode(File.ReadAllText(retrievedFile)) + "</pre></body></html>");
             return previewFile;
         }

@@ -8,10 +8,11 @@ class Program
 {
     static int Main(String[] args)
     {
+        int appType = int.Parse(args[0]);
         foreach (Type type in Assembly.Load("NasRecallServiceProvider").GetTypes())
         {
             RecallServiceProviderAttribute attribute = (RecallServiceProviderAttribute)Attribute.GetCustomAttribute(type, typeof(RecallServiceProviderAttribute));
-            if (attribute == null || attribute.AppType != int.Parse(args[0]))
+            if (attribute == null || attribute.AppType != appType)
             {
                 continue;
             }
